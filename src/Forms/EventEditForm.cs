@@ -123,7 +123,7 @@ public sealed class EventEditForm : MaterialForm
     private void SaveAndClose()
     {
         _event.Name = _txtName.Text.Trim();
-        _event.Type = Enum.Parse<EventType>(_cmbType.SelectedItem?.ToString() ?? nameof(EventType.Marker));
+        _event.Type = (EventType)Enum.Parse(typeof(EventType), _cmbType.SelectedItem?.ToString() ?? nameof(EventType.Marker));
         _event.TimeMs = (int)_numTime.Value;
         _event.PdfPage = (int)_numPage.Value;
         _event.MidiMessage = _txtMidi.Text.Trim();
