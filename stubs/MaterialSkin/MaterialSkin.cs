@@ -24,7 +24,6 @@ namespace MaterialSkin
     public enum TextShade
     {
         WHITE = 0xFFFFFF,
-        BLACK = 0x212121,
     }
 
     public sealed class ColorScheme
@@ -32,15 +31,11 @@ namespace MaterialSkin
         public ColorScheme(Primary primary, Primary darkPrimary, Primary lightPrimary, Accent accent, TextShade textShade)
         {
             PrimaryColor = ToColor((int)primary);
-            DarkPrimaryColor = ToColor((int)darkPrimary);
-            LightPrimaryColor = ToColor((int)lightPrimary);
             AccentColor = ToColor((int)accent);
             TextColor = ToColor((int)textShade);
         }
 
         public Color PrimaryColor { get; }
-        public Color DarkPrimaryColor { get; }
-        public Color LightPrimaryColor { get; }
         public Color AccentColor { get; }
         public Color TextColor { get; }
 

@@ -26,7 +26,7 @@ public static class ApiServer
 
     public static HttpListener Start(string prefix)
     {
-        var file = Path.Combine(Path.GetDirectoryName(typeof(ApiServer).Assembly.Location)!, "accounts.json");
+        var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "accounts.json");
         var accounts = JsonSerializer.Deserialize<Account[]>(File.ReadAllText(file), Json)!;
         var sessions = new ConcurrentDictionary<string, Account>();
         var listener = new HttpListener();
