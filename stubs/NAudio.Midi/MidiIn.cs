@@ -44,8 +44,9 @@ public class MidiIn : IDisposable
         Incoming += Deliver;
         lock (Lock)
         {
-            _reader ??= new Thread(() => Read(path!)) { IsBackground = true };
-            if (!_reader.IsAlive) _reader.Start();
+            if (_reader != null) return;
+            _reader = new Thread(() => Read(path!)) { IsBackground = true };
+            _reader.Start();
         }
     }
 
