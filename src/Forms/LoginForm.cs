@@ -82,9 +82,10 @@ public sealed class LoginForm : MaterialForm
         _btnOffline.Enabled = false;
         _lblStatus.Text = "Connecting to Welrafen API...";
 
+        RemoteSyncService? sync = null;
         try
         {
-            var sync = new RemoteSyncService(BaseUrl, IgnoreInvalidSsl);
+            sync = new RemoteSyncService(BaseUrl, IgnoreInvalidSsl);
             var result = await Task.Run(() => sync.TryLoginAndLoadProject(Email, Password));
             if (!result.Ok || result.Project == null)
             {
@@ -104,6 +105,7 @@ public sealed class LoginForm : MaterialForm
         }
         catch (Exception ex)
         {
+            sync?.Dispose();
             _lblStatus.Text = "Connection failed.";
             MessageBox.Show(this, ex.Message, "Connection error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
